@@ -1,0 +1,20 @@
+namespace Eye.Core;
+
+public enum ChallengeKind
+{
+    Centre,
+
+    Bisect,
+
+    Spacing,
+
+    Kern,
+
+    Colour,
+
+    Spot,
+
+    Bezier,
+
+    Angle,
+}

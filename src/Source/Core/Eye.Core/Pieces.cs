@@ -1,0 +1,19 @@
+using Valnovik.Common;
+
+namespace Eye.Core;
+
+public enum PieceShape
+{
+    Rectangle,
+    Rounded,
+    Circle,
+    Pill,
+    Triangle,
+    TriangleDown,
+    Diamond,
+    Hexagon,
+    Star,
+    Plus,
+    Pentagon,
+    Octagon
+}
