@@ -55,5 +55,5 @@ public sealed class SeededGenerator(ulong seed)
 
     public double Sign() => (Bool() ? 1 : 0) * 2 - 1;
 
-    public T Pick<T>(IReadOnlyList<T> items) => items[Int(0, items.Count - 1)];
+    public T Pick<T>(params IReadOnlyList<T> items) => items[Int(0, items.Count - 1)];
 }

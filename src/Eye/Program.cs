@@ -232,6 +232,7 @@ internal static class Program
         // setup / install / uninstall; a no-op on an ordinary launch
         if (!SelfInstall.Run(Product, args)) return 0;
 
+#if WINDOWS
         using var instance = SingleInstance.Claim(Product);
         if (instance == null) return 0;
 
@@ -242,6 +243,7 @@ internal static class Program
         instance.BringForwardOnRequest(flasher,
             () => Dispatcher.UIThread.Post(() => App.Main?.BringForward()),
             () => Dispatcher.UIThread.Post(() => App.Main?.Close()));
+#endif
 
         Directory.CreateDirectory(DataDir);
         BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
@@ -363,7 +365,7 @@ public sealed class MainWindow : Window
     {
         // Escape leaves fullscreen while on the game screen, before the game handles it.
         if (e.Key == Key.Escape && WindowState == WindowState.FullScreen &&
-            _model.Screen == Screen.Game)
+            _model.Screen == AppModel.ScreenKind.Play)
         {
             ToggleFullScreen();
             e.Handled = true;

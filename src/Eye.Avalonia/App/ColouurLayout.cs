@@ -26,3 +26,9 @@ public static class ColourLayout
     /// </summary>
     public static P ThumbCentre(int row, double value) => new(TrackX + Thumb / 2 + value * (TrackWidth - Thumb), Rows[row]);
 }
+
+/// <summary>The rows of <see cref="ColourLayout.Rows"/>, one a channel.</summary>
+public static class Colour
+{
+    public const int Hue = 0, Saturation = 1, Brightness = 2;
+}

@@ -580,7 +580,7 @@ public sealed class GameView : Control {
     var helpR = new Rect(LX(_cw - Pad - 30, 30), topY + 5, 30, 30);
     IconButton(dc, helpR, Glyph.Help, Model.ShowIntro, enabled: !s.IsRevealed && !s.ShowIntro);
 
-    if (s.Mode == Session.Modes.Daily) {
+    if (s.Mode == Session.ModeKind.Daily) {
       var roundLabel = Ui.Text(Strings.T("play.round", ("n", s.RoundNumber), ("total", s.RoundCount)),
           12, FontWeight.SemiBold, Look.Secondary, align: TextAlignment.Left);
       double x = _cw - Pad - 30 - 14 - roundLabel.Width;
