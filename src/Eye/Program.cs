@@ -317,6 +317,8 @@ public sealed class MainWindow : Window
         Content = View;
         FollowTheme();
         ActualThemeVariantChanged += (_, _) => FollowTheme();
+        // Escape is seen here on its way down, before the game view handles it.
+        AddHandler(KeyDownEvent, (_, e) => OnKeyDown(e), RoutingStrategies.Tunnel);
         // Once open: fit the screen and give the game view keyboard focus.
         Opened += (_, _) => { FitToScreen(); View.Focus(); };
     }
