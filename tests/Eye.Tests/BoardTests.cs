@@ -5,14 +5,16 @@ using Eye.Core;
 
 namespace Eye.Tests;
 
-/// <summary>Rounds played through BoardView as GameView drives it: Down, Move, Up, and Click for a plain tap.</summary>
+/// <summary>Rounds played through BoardView as GameView drives it: Down, Move, Up, and Click for a plain tap;
+/// on one day's puzzles, so every run plays the same boards.</summary>
 public class BoardTests
 {
     static readonly KeyModifiers None = KeyModifiers.None;
+    const string Day = "2026-03-01";
 
     static (Session, BoardView, T) Round<T>(ChallengeKind kind, Settings? settings = null) where T : Puzzle
     {
-        var s = Session.Practice(kind, _ => false, settings ?? new Settings(Path.Combine(TestApp.TempDir(), "settings.json")));
+        var s = Session.Daily(Day, [kind], 0, _ => false, settings ?? new Settings(Path.Combine(TestApp.TempDir(), "settings.json")));
         return (s, new BoardView(s), (T)s.Puzzle);
     }
 
