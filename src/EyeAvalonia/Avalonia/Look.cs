@@ -37,14 +37,14 @@ public static class Look {
     new Pen(B(c), thickness, lineCap: PenLineCap.Round, lineJoin: lineJoin);
 
   /// <summary>The violet-to-blue diagonal of buttons, badges and the brand mark.</summary>
-  public static IBrush Brand() => Gradient(new RelativePoint(0, 0, RelativeUnit.Relative));
+  public static IBrush Brand() => Gradient(0, 0, 1, 1);
 
   /// <summary>The same gradient left to right, for bars.</summary>
-  public static IBrush BrandH() => Gradient(new RelativePoint(0, 0.5, RelativeUnit.Relative));
+  public static IBrush BrandH() => Gradient(0, 0.5, 1, 0.5);
 
-  static IBrush Gradient(RelativePoint from) => new LinearGradientBrush {
-    StartPoint = from,
-    EndPoint = new RelativePoint(1, from.Point.Y == 0 ? 1 : 0.5, RelativeUnit.Relative),
+  static IBrush Gradient(double x0, double y0, double x1, double y1) => new LinearGradientBrush {
+    StartPoint = new RelativePoint(x0, y0, RelativeUnit.Relative),
+    EndPoint = new RelativePoint(x1, y1, RelativeUnit.Relative),
     GradientStops = { new GradientStop(Violet, 0), new GradientStop(Blue, 1) }
   };
 }
