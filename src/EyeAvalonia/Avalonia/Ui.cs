@@ -19,7 +19,6 @@ public static class Ui {
     var c = color ?? Look.Text;
     var key = (text, size, weight, c, maxWidth, align, flow, maxLines);
     if (Cache.TryGetValue(key, out var cached)) return cached;
-    if (Cache.Count > 4000) Cache.Clear();
     var ft = new FormattedText(text, CultureInfo.CurrentCulture,
         flow && Strings.Rtl ? FlowDirection.RightToLeft : FlowDirection.LeftToRight,
         new Typeface(FontFamily.Default, FontStyle.Normal, weight), size, Look.B(c)) {
