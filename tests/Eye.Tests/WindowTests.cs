@@ -60,7 +60,7 @@ public class WindowTests
             Key(w, Avalonia.Input.Key.Escape);
             Assert.Equal(AppModel.ScreenKind.Home, model.Screen);
         }
-        Assert.Equal(1, model.History.PracticeStatsFor(ChallengeKind.Bezier).Played);
+        Assert.Equal(8, Kinds.Daily.Sum(k => model.History.PracticeStatsFor(k).Played));
     }
 
     [AvaloniaFact]
