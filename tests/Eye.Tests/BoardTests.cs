@@ -34,8 +34,12 @@ public class BoardTests
     {
         var (s, b, p) = Round<CentrePuzzle>(ChallengeKind.Centre);
         var grip = new P(p.Start.X + 3, p.Start.Y - 2);
-        Drag(b, grip, grip + (p.Target - p.Start));
+        b.Down(grip, None);
+        b.Move(grip, grip + (p.Target - p.Start), None);
         Assert.Equal(100, s.Submit()!.Points);
+        b.Move(grip, grip, None);
+        b.Up();
+        Assert.Equal(p.Target, s.Point);
         Drag(b, p.Target, p.Start);
         Assert.Equal(p.Target, s.Point);
 
@@ -193,7 +197,16 @@ public class BoardTests
         Assert.Equal(n, s.Pen.Count);
         Assert.True(p.Error(s.Pen, s.PenClosed) < 0.01);
 
+        // Backspace while a new anchor's handle is being pulled: the undo ends the drag.
+        var drawn = s.Pen.ToList();
         var stray = new P(Board.Width / 2, 8);
+        b.Down(stray, None);
+        b.Move(stray, stray + new P(30, 0), None);
+        Assert.Equal(n + 1, s.Pen.Count);
+        s.UndoPen();
+        b.Move(stray, stray + new P(60, 0), None);
+        b.Up();
+        Assert.Equal(drawn, s.Pen);
         Drag(b, stray, stray + new P(30, 0));
         Assert.Equal(n + 1, s.Pen.Count);
         var undo = new P(Board.Width - 12 - 160 - 8 - 38, Board.Height - 24);
