@@ -33,7 +33,7 @@ public class CoreTests
         var literal = new Regex("\"([a-z]+(?:\\.[a-zA-Z0-9]+)+)\"");
         var keys = Directory.GetFiles(Path.Combine(Root(), "src"), "*.cs", SearchOption.AllDirectories)
             .SelectMany(f => literal.Matches(File.ReadAllText(f)).Select(m => m.Groups[1].Value))
-            .Where(k => !Regex.IsMatch(k, @"\.(dll|png|json)$|^(en|ar)\.")).ToHashSet();
+            .Where(k => !Regex.IsMatch(k, @"\.(dll|exe|png|json)$|^(en|ar)\.")).ToHashSet();
         foreach (var kind in Kinds.Daily)
         {
             var raw = kind.Raw();

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+
 namespace Valnovik.Common;
 
 /// <summary>
@@ -11,11 +13,12 @@ public static class SelfInstall
     public static bool Run(ProductInfo product, string[] args)
     {
         var target = AppPaths.ForCurrentUser(product).InstallDir;
+        bool installed = Path.GetRelativePath(target, AppContext.BaseDirectory) == ".";   // this is the installed copy
         switch (args.FirstOrDefault()?.ToLowerInvariant())
         {
             case "install" or "setup":
                 var from = AppContext.BaseDirectory;
-                foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                foreach (var file in installed ? [] : Directory.GetFiles(from, "*", SearchOption.AllDirectories))
                 {
                     var to = Path.Combine(target, Path.GetRelativePath(from, file));
                     Directory.CreateDirectory(Path.GetDirectoryName(to)!);
@@ -26,6 +29,11 @@ public static class SelfInstall
             case "uninstall":
 #if WINDOWS
                 SingleInstance.AskToQuit(product, TimeSpan.FromSeconds(5));
+                // The running copy's own files stay locked until it exits; a shell in the folder above removes them then.
+                if (installed)
+                    Process.Start(new ProcessStartInfo("cmd.exe", $"/c timeout /t 2 /nobreak >nul & rmdir /s /q \"{product.Name}\"")
+                        { CreateNoWindow = true, WorkingDirectory = Path.GetDirectoryName(target)! });
+                else
 #endif
                 if (Directory.Exists(target)) Directory.Delete(target, recursive: true);
                 Console.WriteLine($"{product.Title} removed from {target}");
