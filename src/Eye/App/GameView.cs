@@ -317,13 +317,13 @@ public sealed class GameView : Control {
             dc.DrawGeometry(fill, null, Ui.Rounded(new Rect(At(fx, fy), new Size(s * 0.24, s * 0.24)), s * 0.05));
           break;
         case ChallengeKind.Bezier: {
-          var tri = new StreamGeometry();
-          using (var ctx = tri.Open()) {
+          var curve = new StreamGeometry();
+          using (var ctx = curve.Open()) {
             ctx.BeginFigure(At(0.2, 0.7), false);
             ctx.CubicBezierTo(At(0.35, 0.15), At(0.65, 0.85), At(0.8, 0.3), true);
             ctx.EndFigure(false);
           }
-          dc.DrawGeometry(null, pen, tri);
+          dc.DrawGeometry(null, pen, curve);
           dc.DrawEllipse(fill, null, At(0.2, 0.7), s * 0.06, s * 0.06);
           dc.DrawEllipse(fill, null, At(0.8, 0.3), s * 0.06, s * 0.06);
           break;
@@ -607,7 +607,7 @@ public sealed class GameView : Control {
 
     // header: the challenge badge and title
     double hy = 64;
-    double enter = ReduceMotion ? 1 : Ui.EaseOut((_now - SessionEnterExtension.ClockStartFor(s, this)) / 0.35);
+    double enter = ReduceMotion ? 1 : Ui.EaseOut((_now - s.ClockStartFor()) / 0.35);
     using (dc.PushOpacity(enter)) {
       using (dc.PushTransform(Matrix.CreateTranslation((1 - enter) * Pad * (Strings.Rtl ? -1 : 1), 0))) {
         KindBadge(dc, kind, new Rect(LX(Pad, Pad), hy, Pad, Pad));

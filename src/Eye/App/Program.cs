@@ -19,10 +19,10 @@ namespace Eye.App;
 /// index gets a fresh mark.</summary>
 internal static class SessionEnterExtension
 {
-    private sealed class StrongBox { public double At; public int Index = -1; }
-    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Session, StrongBox> Seen = new();
+    private sealed class Entered { public double At; public int Index = -1; }
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Session, Entered> Seen = new();
 
-    public static double ClockStartFor(this Session s, object a)
+    public static double ClockStartFor(this Session s)
     {
         var box = Seen.GetOrCreateValue(s);
         if (box.Index != s.Index) { box.Index = s.Index; box.At = Clock.Now; }
@@ -197,7 +197,7 @@ public static class Sounds
     }
 }
 
-/// <summary>The operating system's reduce-motion preference (§C). Windows: SPI_GETCLIENTAREAANIMATION
+/// <summary>The operating system's reduce-motion preference. Windows: SPI_GETCLIENTAREAANIMATION
 /// — answered once per launch, because a preference switched mid-game takes effect on the next one.
 /// Other platforms always answer false.</summary>
 public static class Motion
@@ -225,7 +225,7 @@ internal static class Program
     {
         // An EYE_LANG override of "ar" or "en" picks the language before anything else.
         var overrideLang = Environment.GetEnvironmentVariable("EYE_LANG");
-        if (overrideLang is "ar" or "en") Eye.Core.Strings.Language = overrideLang;
+        if (overrideLang is "ar" or "en") Strings.Language = overrideLang;
 
         ValnovikApp.Initialize();
 
@@ -238,9 +238,9 @@ internal static class Program
 
         // A hidden WinForms window whose handle the single-instance channel uses to bring this
         // window forward or close it on request from another launch; it is never shown.
-        using var flasher = new System.Windows.Forms.Form { ShowInTaskbar = false };
-        _ = flasher.Handle;
-        instance.BringForwardOnRequest(flasher,
+        using var channelForm = new System.Windows.Forms.Form { ShowInTaskbar = false };
+        _ = channelForm.Handle;
+        instance.BringForwardOnRequest(channelForm,
             () => Dispatcher.UIThread.Post(() => App.Main?.BringForward()),
             () => Dispatcher.UIThread.Post(() => App.Main?.Close()));
 #endif
@@ -302,12 +302,11 @@ public sealed class MainWindow : Window
         if (icon is not null) Icon = new WindowIcon(icon);
 
         // The model; its sound hook plays only while sound is switched on.
-        var settings = new AppModel(dataDir) { Sound = k => { if (ModelSoundOn) Sounds.Play(k); } };
+        _model = new AppModel(dataDir) { Sound = k => { if (ModelSoundOn) Sounds.Play(k); } };
         // The saved language applies unless EYE_LANG is set.
-        if (Environment.GetEnvironmentVariable("EYE_LANG") == null && settings.Settings.Language is { } lang)
-            Eye.Core.Strings.Language = lang;
-        _model = settings;
-        View = new GameView(settings)
+        if (Environment.GetEnvironmentVariable("EYE_LANG") == null && _model.Settings.Language is { } lang)
+            Strings.Language = lang;
+        View = new GameView(_model)
         {
             ReduceMotion = Motion.Reduced(),
             IsFullScreen = () => WindowState == WindowState.FullScreen,

@@ -159,8 +159,8 @@ public sealed class BisectPuzzle : Puzzle
             {
                 double cornerAt = rng.Double(0.22, 0.42);
                 double cornerSide = rng.Bool() ? 1 : -1;
-                double chestnut = cornerSide > 0 ? 0 : len;
-                double cx = -len / 2 + len * cornerAt * cornerSide + chestnut;
+                double endOffset = cornerSide > 0 ? 0 : len;
+                double cx = -len / 2 + len * cornerAt * cornerSide + endOffset;
                 double cornerX = Math.Min(len / 2 - 60, Math.Max(-len / 2 + 60, cx));
                 double cy = rng.Sign() * rng.Double(90, 170);
                 double endY = rng.Double(-40, 40);

@@ -65,15 +65,15 @@ public static class Strings
 
     public static string Summary(RoundResult r)
     {
-        if (r.Kind == ChallengeKind.Spot && r.Detail is { } d1)
+        if (r.Kind == ChallengeKind.Spot && r.Detail is { } found)
         {
-            return d1 == 0 ? Raw("spot.none") : T("spot.found", ("n", (int)d1), ("e", Num.F1(r.Error)));
+            return found == 0 ? Raw("spot.none") : T("spot.found", ("n", (int)found), ("e", Num.F1(r.Error)));
         }
-        if (r.Kind == ChallengeKind.Bezier && r.Detail is { } bezierAngle)
+        if (r.Kind == ChallengeKind.Bezier && r.Detail is { } anchors)
         {
             return r.Error >= 999
-                ? T("bezier.notCurve", ("n", (int)bezierAngle))
-                : T("bezier.drawn", ("n", (int)bezierAngle), ("describe", Describe(r.Kind, r.Error)));
+                ? T("bezier.notCurve", ("n", (int)anchors))
+                : T("bezier.drawn", ("n", (int)anchors), ("describe", Describe(r.Kind, r.Error)));
         }
         return Describe(r.Kind, r.Error);
     }
