@@ -411,14 +411,14 @@ public sealed class GameView : Control {
 
     // brand row
     LivingEye(dc, new Rect(LX(Pad, 64), y, 64, 64));
-    DrawGradientText(dc, Strings.Raw("app.name"), Pad, FontWeight.Black, 120, y - 2);
+    DrawGradientText(dc, Strings.Raw("app.name"), 40, FontWeight.Black, 120, y - 2);
     var sub = Ui.Text(Strings.Raw("app.tagline"), 14, color: Look.Secondary, align: TextAlignment.Left);
     dc.DrawText(sub, new Point(LX(120, sub.Width), y + 46));
     Controls(dc, y + 6);
     int streak = hist.Streak(today);
     if (streak > 0) {
       var n = Ui.Text(Strings.T("home.streak", ("n", streak)), 13, FontWeight.SemiBold, Look.Orange, align: TextAlignment.Left);
-      double pw = n.Width + Pad;
+      double pw = n.Width + 40;
       var pill = new Rect(LX(_cw - Pad - 152 - 8 - pw, pw), y + 6, pw, 30);
       dc.DrawGeometry(Look.B(Look.Orange, 0.14), null, Ui.Rounded(pill, 15));
       DrawGlyph(dc, Glyph.Flame, new Rect(Strings.Rtl ? pill.Right - 26 : pill.X + 12, pill.Y + 8, 11, 14), Look.Orange);
@@ -609,8 +609,8 @@ public sealed class GameView : Control {
     double hy = 64;
     double enter = ReduceMotion ? 1 : Ui.EaseOut((_now - s.ClockStartFor()) / 0.35);
     using (dc.PushOpacity(enter)) {
-      using (dc.PushTransform(Matrix.CreateTranslation((1 - enter) * Pad * (Strings.Rtl ? -1 : 1), 0))) {
-        KindBadge(dc, kind, new Rect(LX(Pad, Pad), hy, Pad, Pad));
+      using (dc.PushTransform(Matrix.CreateTranslation((1 - enter) * 40 * (Strings.Rtl ? -1 : 1), 0))) {
+        KindBadge(dc, kind, new Rect(LX(Pad, 40), hy, 40, 40));
         var title = Ui.Text(Strings.KindTitle(kind), 24, FontWeight.SemiBold, Look.Text, align: TextAlignment.Left);
         dc.DrawText(title, new Point(LX(94, title.Width), hy - 4));
         double iw = _cw - Pad * 2 - 54;
@@ -625,7 +625,7 @@ public sealed class GameView : Control {
     double boardY = 126;
 
     // board region is centred
-    double boardW = 720, boardH = 440;
+    double boardW = Board.Width, boardH = Board.Height;
     var paper = new Rect(Pad, boardY, _cw - Pad * 2, boardH);
     _boardRect = paper;
     _boardX = Pad + (paper.Width - boardW) / 2;
@@ -948,7 +948,7 @@ public sealed class GameView : Control {
     base.OnPointerReleased(e);
     InvalidateVisual();
     var c = Canvas(e);
-    if (_pressedHit is var pressed && pressed != null) {
+    if (_pressedHit is { } pressed) {
       _pressedHit = null;
       if (pressed.Enabled && pressed.Rect.Contains(c)) {
         _copied = false;

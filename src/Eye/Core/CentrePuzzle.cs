@@ -35,8 +35,8 @@ public sealed class CentrePuzzle : Puzzle
     {
         var w = rng.Double(260d, 600d);
         var h = rng.Double(160d, 360d);
-        var x = rng.Double(36d, 684 - w);
-        var y = rng.Double(36d, 404 - h);
+        var x = rng.Double(Board.Margin, Board.Width - Board.Margin - w);
+        var y = rng.Double(Board.Margin, Board.Height - Board.Margin - h);
         Frame = new R(x, y, w, h);
         var shape = rng.Pick(FrameShapes);
         FrameShape = shape;

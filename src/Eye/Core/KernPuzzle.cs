@@ -97,10 +97,10 @@ public sealed class KernPuzzle : Puzzle
         FontDisplayName = letters.DisplayName;
         this.FontSize = size;
         Letters = letters.Letters;
-        OriginX = (720 - letters.Width) / 2;
+        OriginX = (Board.Width - letters.Width) / 2;
 
         InkBounds = inkBounds ?? new R(0, -size, size, size);
-        Baseline = 220 - InkBounds.MidY;
+        Baseline = Board.Height / 2 - InkBounds.MidY;
         Start = start;
     }
 }

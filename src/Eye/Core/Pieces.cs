@@ -1,5 +1,3 @@
-using Valnovik.Common;
-
 namespace Eye.Core;
 
 public enum PieceShape

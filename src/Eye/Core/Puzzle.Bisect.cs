@@ -92,9 +92,9 @@ public sealed class BisectPuzzle : Puzzle
             double minX = rot.Min(q => q.X), maxX = rot.Max(q => q.X);
             double minY = rot.Min(q => q.Y), maxY = rot.Max(q => q.Y);
             const double m = 56;
-            if (maxX - minX > 720 - 2 * m || maxY - minY > 440 - 2 * m) continue;
-            double ox = rng.Double(m - minX, 720 - m - maxX);
-            double oy = rng.Double(m - minY, 440 - m - maxY);
+            if (maxX - minX > Board.Width - 2 * m || maxY - minY > Board.Height - 2 * m) continue;
+            double ox = rng.Double(m - minX, Board.Width - m - maxX);
+            double oy = rng.Double(m - minY, Board.Height - m - maxY);
             pts = rot.Select(q => new P(q.X + ox, q.Y + oy)).ToList();
             break;
         }

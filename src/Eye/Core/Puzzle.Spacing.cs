@@ -27,7 +27,7 @@ public sealed class SpacingPuzzle : Puzzle
     public IEnumerable<int> Movable => Enumerable.Range(1, Items.Count - 2);
     public bool IsMovable(int i) => i >= 1 && i <= Items.Count - 2;
 
-    public double Extent => Vertical ? 440 : 720;
+    public double Extent => Vertical ? Board.Height : Board.Width;
 
     public double Gap => (Ideal[^1] + Items[^1].Along - Ideal[0] - Items.Sum(i => i.Along)) / (Items.Count - 1);
 
@@ -89,7 +89,7 @@ public sealed class SpacingPuzzle : Puzzle
             }
         }
 
-        double extent = vertical ? 440 : 720;
+        double extent = vertical ? Board.Height : Board.Width;
         double span = vertical ? rng.Double(320, extent - 72) : rng.Double(560, 648);
         double along = items.Sum(i => i.Along);
         if ((span - along) / (count - 1) < 24)
@@ -117,7 +117,7 @@ public sealed class SpacingPuzzle : Puzzle
 
         Items = items;
         Vertical = vertical;
-        Cross = vertical ? 360 + rng.Double(-170, 170) : 220 + rng.Double(-30, 30);
+        Cross = vertical ? Board.Width / 2 + rng.Double(-170, 170) : Board.Height / 2 + rng.Double(-30, 30);
         Ideal = ideal;
         Start = scramble;
     }

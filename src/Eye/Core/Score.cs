@@ -64,12 +64,12 @@ public static class Score
             return 100;
         }
         var raw = 100 / (1 + Pow(error / kind.HalfPoints(), 2));
-        return (int)Min(99, Max(0, Num.RoundInt(raw)));
+        return Min(99, Max(0, Num.RoundInt(raw)));
     }
 
     /// Halfway to 100 with every six marks found; 100 only when all 30 are found.
     public static int SpotPoints(int found) =>
-        found >= 30 ? 100 : (int)Min(99, Num.RoundInt((1 - Pow(0.5, found / 6.0)) * 100));
+        found >= 30 ? 100 : Min(99, Num.RoundInt((1 - Pow(0.5, found / 6.0)) * 100));
 
     /// The number picks a key; the wording is looked up from it.
     public static string VerdictKey(int points) => points switch
