@@ -18,7 +18,7 @@ public sealed class AppModel
     public readonly Settings Settings;
     private readonly HistoryStore _store;
     public Action<string>? Sound;
-    /// <summary>When the screen last changed — the transition the sketch draws.</summary>
+    /// <summary>When the screen last changed — the transition the view draws.</summary>
     public double ScreenSince = Clock.Now;
 
     /// <summary>Settings and the round history are kept in <paramref name="dataDir"/>.</summary>

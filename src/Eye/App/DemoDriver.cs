@@ -147,7 +147,7 @@ public sealed class DemoDriver
                 () => ColourLayout.ThumbCentre(Colour.Brightness, p.Start.B),
                 k => { s.Colour = s.Colour with { B = p.Start.B + (p.Target.B - p.Start.B) * k };
                        return ColourLayout.ThumbCentre(Colour.Brightness, s.Colour.B); })],
-        SpotPuzzle p => [.. System.Linq.Enumerable.Range(0, 4).Select(_ => {
+        SpotPuzzle p => [.. Enumerable.Range(0, 4).Select(_ => {
             var box = new Box();
             return new Move(0.16,
                 () => { var lvl = p.Levels[s.SpotLevel]; box.Tile = lvl.OddIndex;
@@ -156,7 +156,7 @@ public sealed class DemoDriver
                 () => s.SpotTap(box.Tile));
         })],
         BezierPuzzle p => [
-            .. System.Linq.Enumerable.Range(0, p.Target.Count).Select(i => {
+            .. Enumerable.Range(0, p.Target.Count).Select(i => {
                 var box = new Box();
                 return new Move(0.75,
                     () => { box.Point = s.Handles[i]; return box.Point; },

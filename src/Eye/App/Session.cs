@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace Eye.App;
 
@@ -24,14 +26,14 @@ public sealed class Settings
         try
         {
             if (!File.Exists(path)) return;
-            System.Text.Json.Nodes.JsonObject? o = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(path))?.AsObject();
+            JsonObject? o = JsonNode.Parse(File.ReadAllText(path))?.AsObject();
             TimerOn = (bool?)o?["timer"] ?? false;
             SoundOn = (bool?)o?["sound"] ?? true;
             BezierDraw = (bool?)o?["bezierDraw"] ?? false;
             // Only a language the UI has is kept.
             Language = (string?)o?["language"] is "ar" or "en" ? (string?)o!["language"] : null;
-            if (o?["introSeen"] is System.Text.Json.Nodes.JsonObject seen)
-                foreach (KeyValuePair<string, System.Text.Json.Nodes.JsonNode?> kv in seen)
+            if (o?["introSeen"] is JsonObject seen)
+                foreach (KeyValuePair<string, JsonNode?> kv in seen)
                     IntroSeen[kv.Key] = (int?)kv.Value ?? 0;
         }
         catch { }
@@ -42,17 +44,17 @@ public sealed class Settings
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
-            var seen = new System.Text.Json.Nodes.JsonObject();
+            var seen = new JsonObject();
             foreach ((string k, int v) in IntroSeen) seen[k] = v;
-            var o = new System.Text.Json.Nodes.JsonObject { ["timer"] = TimerOn, ["sound"] = SoundOn, ["bezierDraw"] = BezierDraw, ["introSeen"] = seen, ["language"] = Language };
-            File.WriteAllText(_path, o.ToJsonString(new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+            var o = new JsonObject { ["timer"] = TimerOn, ["sound"] = SoundOn, ["bezierDraw"] = BezierDraw, ["introSeen"] = seen, ["language"] = Language };
+            File.WriteAllText(_path, o.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
         }
         catch { }
     }
 }
 
-/// <summary>A run of puzzles — one day's five daily rounds, or open-ended practice — with the
-/// clock, the winding and the round state. Pure state; the window draws from it.</summary>
+/// <summary>A run of puzzles — one day's daily rounds, or open-ended practice — with the
+/// clock and the round state. Pure state; the window draws from it.</summary>
 public sealed class Session
 {
     public enum ModeKind { Daily, Practice, Demo }
@@ -199,7 +201,7 @@ public sealed class Session
         if (Result is not null) return null;
         PauseClock();
         double? limit = TimeLimit;
-        double? spent = limit is { } l ? Math.Min(_timedSoFar, l) : (double?)null;
+        double? spent = limit is { } l ? Math.Min(_timedSoFar, l) : null;
         RoundResult result = Puzzle switch
         {
             SpotPuzzle sp => new(ChallengeKind.Spot, Score.SpotPoints(SpotFound), (SpotFound > 0 ? sp.Levels[SpotFound - 1] : sp.Levels[0]).DeltaE, SpotFound, null, null),
@@ -275,7 +277,7 @@ public sealed class Session
     }
 
     /// <summary>Seconds left in a Spot round, less the penalties for wrong taps.</summary>
-    public double SpotRemaining(double at) => SpotStartedAt is { } s ? Math.Max(0, 30 - (at - s) - SpotPenalty) : 30;
+    public double SpotRemaining(double at) => SpotStartedAt is { } s ? Math.Max(0, SpotPuzzle.Duration - (at - s) - SpotPenalty) : SpotPuzzle.Duration;
 
     /// <summary>A tap on a tile. The first tap starts the clock; a wrong tap costs three seconds
     /// when timed, and untimed the third wrong tap ends the round.</summary>
@@ -295,12 +297,12 @@ public sealed class Session
         }
         else
         {
-            if (SpotTimed) SpotPenalty += 3;
+            if (SpotTimed) SpotPenalty += SpotPuzzle.Penalty;
             SpotLastMiss = tile;
             SpotMisses++;
             SpotLastChange = now;
             OnSpot?.Invoke(false);
-            if (!SpotTimed && SpotMisses >= 3)
+            if (!SpotTimed && SpotMisses >= SpotPuzzle.Lives)
             {
                 if (OnTimeUp is { } up) up(); else Submit();
             }

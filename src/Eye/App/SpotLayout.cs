@@ -40,7 +40,7 @@ public static class SpotLayout
         for (var i = 0; i < cols * cols; i++)
         {
             var p = Position(i, cols);
-            if (System.Math.Abs(at.X - p.X) <= tile / 2 && System.Math.Abs(at.Y - p.Y) <= tile / 2) return i;
+            if (Math.Abs(at.X - p.X) <= tile / 2 && Math.Abs(at.Y - p.Y) <= tile / 2) return i;
         }
         return null;
     }
